@@ -1,0 +1,30 @@
+using DB;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Web;
+
+namespace DalApi
+{
+    class StaticFunc
+    {
+        internal static byte[] PathToByteArray(string filePath)
+        {
+            if (!MimeMapping.GetMimeMapping(filePath).StartsWith("image/"))
+                throw new Exception("File Format Not Supported");
+            using (var imageBmp = new System.Drawing.Bitmap(filePath))
+            {
+                MemoryStream ms = new MemoryStream();
+                imageBmp.Save(ms, ImageFormat.Jpeg);
+                // Rewinds the stream so Read copies from the start.
+                ms.Position = 0;
+                byte[] img = new byte[ms.Length];
+                ms.Read(img, 0, (int)ms.Length);
+                return img;
+            }
+        }
+
+      
+    }
+}
