@@ -23,7 +23,7 @@ namespace DalApi
         /// Fill the properties of the instance with the default values
         /// </summary>
         /// <param name="instance"></param>
-        public static void FillByDefualtAttribute(object instance, Dictionary<string, object> param)
+        public static void FillByDefualtAttribute(this object instance, Dictionary<string, object> param)
         {
             try
             {

@@ -13,7 +13,9 @@ namespace DalApi.Document
             {
                 Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
 
-                Type t = Type.GetTypeFromProgID("SyveRix.MainReportClass");
+                // The appSetting names a class to create instead of the COM ProgID (where there is no COM).
+                string typeName = System.Configuration.ConfigurationManager.AppSettings["SyveRix.MainReportClass"];
+                Type t = typeName != null ? Type.GetType(typeName, true) : Type.GetTypeFromProgID("SyveRix.MainReportClass");
                 Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod() + " - 1");
                 string userName = DB.GlobalSetting.GetCurrentUser();
                 Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod() + " - 2");

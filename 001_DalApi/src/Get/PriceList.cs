@@ -171,12 +171,12 @@ namespace DalApi.Get
         {
             validationContext.MemberName = name;
             validationContext.DisplayName = name;
-            CheckExistAttribute att = new CheckExistAttribute(table: table, field: field, message: message, checkIfValueEqualDefault: false);
+            CheckExistAttribute att = new CheckExistAttribute(tblName: table, field: field, message: message, isInvalid: false);
             return att.CheckIsValid(value, validationContext);
         }
         object DefaultValueDB(string table, string field, string where, Dictionary<string, object> param)
         {
-            DefaultValueDBAttribute att = new DefaultValueDBAttribute(tableName: table, defultField: field, where: where);
+            DefaultValueDBAttribute att = new DefaultValueDBAttribute(fromSql: table, selectSql: field, whereSql: where);
             return att.GetValue(param);
         }
         int NonQuery(string query)

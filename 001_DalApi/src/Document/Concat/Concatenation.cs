@@ -3,8 +3,6 @@ using DalApi.Att;
 using DalApi.Document.Details;
 using DalApi.Document.Main;
 using DalApi.Document.Doc;
-using DalApi.Document.Doc.Receive;
-using DalApi.Document.Payment;
 using Log4NetGlobal;
 using System;
 using System.Collections;
@@ -29,7 +27,7 @@ namespace DalApi.Document.Concat
 
         [DataMember]
         [Required]
-        public Document.Main.DocTypeEnum DocType { get; set; }
+        public DocTypeEnum DocType { get; set; }
 
         [DataMember]
         [Required]

@@ -165,14 +165,14 @@ namespace DalApi.Document.Details
             RoundSumFormat = format[tmpSumFormat ?? 0];
 
             if (
-                Round(Amount * PriceUnit * Currency.Gate * (100 - DiscountPercent) / 100, RoundSumFormat) !=
-                Round(tmpPrice, RoundSumFormat))
+                Extension.Round(Amount * PriceUnit * Currency.Gate * (100 - DiscountPercent) / 100, RoundSumFormat) !=
+                Extension.Round(tmpPrice, RoundSumFormat))
                 yield return new ValidationResult($"{ItemNo} Price is not valid");
 
-            Amount = Round(Amount, RoundAmountFormat);
-            PriceUnit = Round(PriceUnit, RoundSumFormat);
+            Amount = Extension.Round(Amount, RoundAmountFormat);
+            PriceUnit = Extension.Round(PriceUnit, RoundSumFormat);
 
-            Price = Round(Amount * PriceUnit * (100 - DiscountPercent) / 100, RoundSumFormat);
+            Price = Extension.Round(Amount * PriceUnit * (100 - DiscountPercent) / 100, RoundSumFormat);
 
             var attr = (CheckExistAttribute)GetType().GetProperty(nameof(ItemNo)).GetCustomAttribute(typeof(CheckExistAttribute));
             if (Amount != 0)

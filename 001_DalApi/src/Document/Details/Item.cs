@@ -1,4 +1,3 @@
-using BSynchronization;
 using DalApi.Att;
 using Log4NetGlobal;
 using System.ComponentModel.DataAnnotations;

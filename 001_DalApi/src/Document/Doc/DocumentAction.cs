@@ -3,7 +3,6 @@ using Log4NetGlobal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static DalApi.Document.Type.DocumentType;
 using static DB.GlobalSetting;
 using DalApi.Document.Main;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using static DalApi.Document.Type.DocumentType;
 
 namespace DalApi.Document.Main
 {

@@ -8,7 +8,7 @@ using DalApi.Document.Doc;
 using DalApi.Document.Details;
 using DB;
 using Log4NetGlobal;
-using static DalApi.Document.Document;
+using static DalApi.Document.Doc.Document;
 using static DalApi.Document.Main.ReceiptDoc;
 
 namespace DalApi.Document.Main

@@ -32,7 +32,7 @@ namespace DalApi.Document.Receipts
         public override void SetDefault()
         {
             Log.Info(Log.GetCurrentMethod());
-            DB.FillObject.FillByDefualtAttribute(this, new Dictionary<string, object>());
+            FillObject.FillByDefualtAttribute(this, new Dictionary<string, object>());
 
             using (var conn = DB.DataLayer.GetInstance(DB.GetConnection.OleDb(DB.ConnectionTypeEnum.Ari)))
             {

@@ -17,7 +17,7 @@ namespace DalApi.Document.Receipts
         public double? Number { get; set; }
         [DataMember]
         [Required]
-        [CheckExist(table: "Card", fld: "CardNumber", type: 0, where: "AND SugID='ב'")]
+        [CheckExist(tblName: "Card", field: "CardNumber", _default: 0, where: "AND SugID='ב'", message: "")]
         public int? Bank { get; set; }
         [DefaultValueDB("Card", "CardName", "CardNumber=@Bank")]
         public string BankName { get; set; }

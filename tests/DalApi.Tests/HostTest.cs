@@ -1,0 +1,91 @@
+/*
+ * What the web service's host does before it calls DalApi: the app path (as the ASP.NET host sets it
+ * under Mono), the server's region, the data folder (created from stubs' scripts with this suite's
+ * seed), the signed-in user, and reading a request as DataContractSerializer XML.
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Security.Principal;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using JetSqlite;
+using Mono.Data.Sqlite;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DalApi.Tests
+{
+    public abstract class HostTest
+    {
+        public static readonly int Year = DateTime.Now.Year;
+        public static readonly string Ari = $"data/Company1/{Year}/Ari1.mdb";
+        public const string Main = "xmlns=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Main\"";
+        public const string Details = "xmlns=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Details\"";
+
+        static HostTest()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.SetCurrentDirectory(dir);
+            AppDomain.CurrentDomain.SetData(".appPath", dir);
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("he-IL");
+            if (Directory.Exists("data"))
+                Directory.Delete("data", true);
+            JetDatabase.Create("data/CB.db", "CB.sql");
+            JetDatabase.Create(Ari, "Ari.sql", "seed.sql");
+            Sql("data/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('tester', 'secret', {Year}, 'Company1', 1, 900, 1)");
+            Sql("data/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('clerk', 'pass', {Year}, 'Company1', 1, 900, 1)");
+        }
+
+        protected HostTest()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("he-IL");
+            SignIn("tester");
+        }
+
+        public static void SignIn(string user)
+        {
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(user), new string[0]);
+        }
+
+        public static DataTable Sql(string file, string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                var table = new DataTable();
+                using (var reader = new SqliteCommand(sql, connection).ExecuteReader())
+                    table.Load(reader);
+                return table;
+            }
+        }
+
+        public static object Scalar(string sql)
+        {
+            var table = Sql(Ari, sql);
+            return table.Rows.Count == 0 ? null : table.Rows[0][0];
+        }
+
+        /// <summary>Reads a request as the web service does.</summary>
+        public static T Request<T>(string xml)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var reader = XmlReader.Create(new MemoryStream(Encoding.UTF8.GetBytes(xml))))
+                return (T)serializer.ReadObject(reader);
+        }
+
+        /// <summary>Validates a request as the web service does before it calls a job.</summary>
+        public static List<string> Errors(object request)
+        {
+            var results = new List<ValidationResult>();
+            Validator.TryValidateObject(request, new ValidationContext(request), results, true);
+            return results.ConvertAll(r => r.ErrorMessage);
+        }
+    }
+}
