@@ -31,9 +31,11 @@ namespace DalApi.Tests
 
         static HostTest()
         {
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
             Directory.SetCurrentDirectory(dir);
             AppDomain.CurrentDomain.SetData(".appPath", dir);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("he-IL");
             if (Directory.Exists("data"))
                 Directory.Delete("data", true);
