@@ -36,8 +36,12 @@ namespace SyveRix
             return "Create";
         }
 
+        /// <summary>a[2]: the document type's name; the engine refuses a type it does not know.</summary>
         public string Create_Main_Doc(params object[] a)
         {
+            using (var connection = Open())
+                if (Command(connection, "SELECT COUNT(*) FROM HgdarotMismah WHERE MismahID=@p0", a[2]).ExecuteScalar().Equals(0L))
+                    return "Unknown document type " + a[2];
             header = a;
             lines.Clear();
             payments.Clear();

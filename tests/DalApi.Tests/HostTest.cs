@@ -26,8 +26,8 @@ namespace DalApi.Tests
     {
         public static readonly int Year = DateTime.Now.Year;
         public static readonly string Ari = $"data/Company1/{Year}/Ari1.mdb";
-        public const string Main = "xmlns=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Main\"";
-        public const string Details = "xmlns=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Details\"";
+        public const string Namespaces = " xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:m=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Main\"" +
+            " xmlns:d=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Details\"";
 
         static HostTest()
         {

@@ -178,7 +178,7 @@ namespace DalApi.Document.Doc
             var obj1 = (T)obj2;
             foreach (var match in obj.GetType().GetProperties())
             {
-                if (!match.GetValue(obj).Equals(match.GetValue(obj1)))
+                if (!object.Equals(match.GetValue(obj), match.GetValue(obj1)))
                     return false;
             }
             return true;
