@@ -15,9 +15,9 @@ namespace DalApi.Tests
             return $"<d:DocsDetails>{addFld}<d:Amount>{amount}</d:Amount><d:ItemName>item</d:ItemName><d:ItemNo>{itemNo}</d:ItemNo><d:Price>{price}</d:Price><d:PriceUnit>{priceUnit}</d:PriceUnit></d:DocsDetails>";
         }
 
-        public static string Order(string lines, double priceBeforeVat, string type = "ORDER", double customer = 1001, string main = "")
+        public static string Order(string lines, double priceBeforeVat, string type = "ORDER", double customer = 1001, string main = "", double docNo = 0)
         {
-            return Doc + $"<Details>{lines}</Details><Main><m:CustomerNo>{customer}</m:CustomerNo><m:DocType>{type}</m:DocType>{main}<m:PriceBeforeVat>{priceBeforeVat}</m:PriceBeforeVat></Main></Document>";
+            return Doc + $"<Details>{lines}</Details><Main><m:CustomerNo>{customer}</m:CustomerNo><m:DocNo>{docNo}</m:DocNo><m:DocType>{type}</m:DocType>{main}<m:PriceBeforeVat>{priceBeforeVat}</m:PriceBeforeVat></Main></Document>";
         }
 
         /// <summary>Reads, validates and creates a request as the web service does.</summary>
