@@ -116,6 +116,8 @@ namespace JetSqlite
 
     public static class JetSql
     {
+        // LEFT is a keyword in SQLite: Access's Left() is called under another name.
+        private static readonly Regex LeftCall = new Regex(@"^left\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex DateTimeText = new Regex(@"^\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d{2}(:\d{2})?$");
 
         public static string Translate(string sql)
@@ -147,6 +149,11 @@ namespace JetSqlite
                 }
                 else if (c == '&')
                     result.Append("||");
+                else if (LeftCall.IsMatch(sql.Substring(i, Math.Min(sql.Length - i, 10))) && (i == 0 || !char.IsLetterOrDigit(sql[i - 1])))
+                {
+                    result.Append("JetLeft");
+                    i += 3;
+                }
                 else
                     result.Append(c);
             }
@@ -205,7 +212,7 @@ namespace JetSqlite
             public override object Invoke(object[] args) => args[0] is DBNull ? (object)DBNull.Value : Convert.ToDouble(args[0], CultureInfo.InvariantCulture);
         }
 
-        [SqliteFunction(Name = "Left", Arguments = 2, FuncType = FunctionType.Scalar)]
+        [SqliteFunction(Name = "JetLeft", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class Left : SqliteFunction
         {
             public override object Invoke(object[] args)

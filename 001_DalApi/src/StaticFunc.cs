@@ -13,7 +13,9 @@ namespace DalApi
         {
             if (!MimeMapping.GetMimeMapping(filePath).StartsWith("image/"))
                 throw new Exception("File Format Not Supported");
-            using (var imageBmp = new System.Drawing.Bitmap(filePath))
+            // Read through a managed stream: GDI+ on Mono does not map a path with backslashes.
+            using (var stream = File.OpenRead(filePath))
+            using (var imageBmp = new System.Drawing.Bitmap(stream))
             {
                 MemoryStream ms = new MemoryStream();
                 imageBmp.Save(ms, ImageFormat.Jpeg);

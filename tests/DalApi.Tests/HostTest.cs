@@ -25,7 +25,8 @@ namespace DalApi.Tests
     public abstract class HostTest
     {
         public static readonly int Year = DateTime.Now.Year;
-        public static readonly string Ari = $"data/Company1/{Year}/Ari1.mdb";
+        public const string Data = "/tmp/DalApi.Tests";
+        public static readonly string Ari = $"{Data}/Company1/{Year}/Ari1.mdb";
         public const string Namespaces = " xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:m=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Main\"" +
             " xmlns:d=\"http://schemas.datacontract.org/2004/07/DalApi.Document.Details\"";
 
@@ -37,12 +38,12 @@ namespace DalApi.Tests
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("he-IL");
-            if (Directory.Exists("data"))
-                Directory.Delete("data", true);
-            JetDatabase.Create("data/CB.db", "CB.sql");
+            if (Directory.Exists(Data))
+                Directory.Delete(Data, true);
+            JetDatabase.Create(Data + "/CB.db", "CB.sql");
             JetDatabase.Create(Ari, "Ari.sql", "seed.sql");
-            Sql("data/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('tester', 'secret', {Year}, 'Company1', 1, 900, 1)");
-            Sql("data/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('clerk', 'pass', {Year}, 'Company1', 1, 900, 1)");
+            Sql(Data + "/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('tester', 'secret', {Year}, 'Company1', 1, 900, 1)");
+            Sql(Data + "/CB.db", $"INSERT INTO ApiUsersSetting VALUES ('clerk', 'pass', {Year}, 'Company1', 1, 900, 1)");
         }
 
         protected HostTest()

@@ -19,3 +19,6 @@ INSERT INTO Maam VALUES (17);
 INSERT INTO Bank VALUES (10, 'Leumi');
 INSERT INTO CreditList VALUES (7, 'Isracard');
 INSERT INTO CreditDay VALUES (7, 1, 31, 2, 1);
+INSERT INTO ShivukIndex VALUES ('INV1', 'Stock', NULL, NULL, 'INV1', 1, 0, 0, 0, 'ק"ג', 1, 2, 1, NULL, NULL, 'כן', 0, 0, '2026-01-01 00:00:00', NULL, 1);
+INSERT INTO ScanTable VALUES ('A100', 1, 'png');
+INSERT INTO ScanTable VALUES ('B200', 2, 'jpg');

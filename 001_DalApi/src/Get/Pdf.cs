@@ -1,7 +1,7 @@
 /*
- * A data-contract result holding a document number and file bytes; Select logs the call and fills
- * BytePdf through StaticFunc only when a file exists at pdfPath, and otherwise returns a Pdf with
- * no bytes.
+ * A data-contract result holding a document number and file bytes; Select logs the call, sets DocNo
+ * and reads BytePdf as it is from {ServerPath}\{Company}\{Year}\{docNo}.pdf only when that file
+ * exists, and otherwise returns a Pdf with no bytes.
  */
 using System;
 using System.IO;
@@ -21,9 +21,10 @@ namespace DalApi.Get
         {
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
             Pdf doc = new Pdf();
-            string pdfPath = @"";
+            string pdfPath = string.Format(@"{0}\{1}\{2}\{3}.pdf", DB.GlobalSetting.ServerPath, DB.GlobalSetting.Company, DB.GlobalSetting.Year, docNo);
+            doc.DocNo = docNo;
             if (File.Exists(pdfPath))
-                doc.BytePdf = StaticFunc.PathToByteArray(pdfPath);
+                doc.BytePdf = File.ReadAllBytes(pdfPath);
             return doc;
 
 

@@ -55,7 +55,7 @@ namespace DalApi.Get
         {
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
 
-            var res = FillObject.FromDBList<Round>("Round", DalApi.Document.Main.DocTypeStr.DocTypeDic[docNo]);
+            var res = FillObject.FromDBList<Round>("Round", "", DalApi.Document.Main.DocTypeStr.DocTypeDic[docNo]);
 
             foreach (var item in res)
             {
