@@ -1,6 +1,7 @@
 /*
- * What the web service's host does before it calls DalApi: the app path (as the ASP.NET host sets it
- * under Mono), the server's region, the data folder (created from stubs' scripts with this suite's
+ * What the web service's host does before it calls DalApi: the app path and the hosted-application
+ * flag (as the ASP.NET host sets them under Mono, so the settings come from the app's Web.config,
+ * here the same file as App.config), the server's region, the data folder (created from stubs' scripts with this suite's
  * seed), the signed-in user, and reading a request as DataContractSerializer XML.
  */
 using System;
