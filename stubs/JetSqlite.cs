@@ -117,7 +117,7 @@ namespace JetSqlite
     public static class JetSql
     {
         // LEFT is a keyword in SQLite: Access's Left() is called under another name.
-        private static readonly Regex LeftCall = new Regex(@"^left\s*\(", RegexOptions.IgnoreCase);
+        private static readonly Regex LeftCall = new Regex(@"\Gleft\s*\(", RegexOptions.IgnoreCase);
         private static readonly Regex DateTimeText = new Regex(@"^\d{1,2}/\d{1,2}/\d{4} \d{1,2}:\d{2}(:\d{2})?$");
 
         public static string Translate(string sql)
@@ -149,7 +149,7 @@ namespace JetSqlite
                 }
                 else if (c == '&')
                     result.Append("||");
-                else if (LeftCall.IsMatch(sql.Substring(i, Math.Min(sql.Length - i, 10))) && (i == 0 || !char.IsLetterOrDigit(sql[i - 1])))
+                else if (LeftCall.IsMatch(sql, i) && (i == 0 || !char.IsLetterOrDigit(sql[i - 1])))
                 {
                     result.Append("JetLeft");
                     i += 3;

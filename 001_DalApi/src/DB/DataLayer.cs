@@ -16,7 +16,6 @@ namespace DB
     {
         private readonly DbConnection connection;
         private DbCommand command;
-        private string sql;
 
         private DataLayer(ConnectionStringSettings settings)
         {
@@ -32,10 +31,9 @@ namespace DB
 
         public string Sql
         {
-            get { return sql; }
+            get { return command?.CommandText; }
             set
             {
-                sql = value;
                 command?.Dispose();
                 command = connection.CreateCommand();
                 command.CommandText = value;
