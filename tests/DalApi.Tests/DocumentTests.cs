@@ -86,6 +86,8 @@ namespace DalApi.Tests
         {
             Assert.Contains("PriceBeforeVat is not valid", Errors(Request<Document.Doc.Document>(Order(Line("A100", 2, 10, 20), 30))));
             Assert.Contains("A100 Price is not valid", Errors(Request<Document.Doc.Document>(Order(Line("A100", 2, 10, 25), 25))));
+            Assert.Contains("Amount is required", Errors(Request<Document.Doc.Document>(Order(Line("A100", 0, 10, 0), 0))));
+            Assert.NotEmpty(Errors(Request<Document.Doc.Document>(Order(Line("ZZ-9", 2, 6, 12), 12))).Single());
             var unknown = Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10), 10, main: "<m:DocTypeName>no such type</m:DocTypeName>"));
             Assert.Equal(0, DocumentAction.Create(unknown));
         }

@@ -86,6 +86,9 @@ namespace DalApi.Tests
             Assert.Contains("Concat document does not exist", Errors(Request<Document.Doc.Document>(Note(9999, lines, 20))));
             Assert.Contains($"{order} Details are diffrent", Errors(Request<Document.Doc.Document>(Note(order, Line("A100", 1, 10, 10), 10))));
             Assert.Contains($"{order} CustomerNo is diffrent", Errors(Request<Document.Doc.Document>(Note(order, lines, 20, 1002))));
+            Assert.Contains($"{order} Details are diffrent", Errors(Request<Document.Doc.Document>(Note(order, Line("B200", 1, 25, 25), 25))));
+            int twoLines = Create(Order(lines + Line("B200", 1, 25, 25), 45));
+            Assert.Contains($"{twoLines} Details are diffrent", Errors(Request<Document.Doc.Document>(Note(twoLines, lines, 20))));
         }
     }
 }

@@ -60,6 +60,7 @@ namespace DalApi.Tests
             var item = ItemsIndex.SelectByPriceList(new DateTime(2020, 1, 1)).Single();
             Assert.Equal("A100", item.ItemNo);
             Assert.Equal(9.5, item.SalePrice);
+            Assert.Equal(new object[] { true, true, 4.0, 1 }, new object[] { item.Active, item.InventoryUpdate, item.BuyPrice, item.ItemGroup1 });
             Assert.Equal(new[] { "red", "large" }, item.CustomFields);
             Assert.Empty(ItemsIndex.Select(DateTime.Today.AddDays(1)));
         }
@@ -152,10 +153,11 @@ namespace DalApi.Tests
         {
             var valid = new Basket() { Items = new List<Item>() { new Item() { Number = "A100", Name = "Widget" } } };
             Assert.Empty(Errors(valid));
-            var invalid = new Basket() { Items = new List<Item>() { new Item() { Number = "A100", Name = "Widget" }, new Item() { Number = "B200" } } };
+            var invalid = new Basket() { Items = new List<Item>() { null, new Item() { Number = "B200" }, new Item() { Number = "A100", Name = "Widget" } } };
             var error = Errors(invalid).Single();
             Assert.Contains("[1]", error);
             Assert.DoesNotContain("[0]", error);
+            Assert.DoesNotContain("[2]", error);
         }
     }
 }

@@ -225,13 +225,15 @@ namespace DalApi.Att
                 int i = 0;
                 foreach (object obj in items)
                 {
-                    if (obj is null) continue;
+                    if (obj is null) { i++; continue; }
+                    var results = new List<ValidationResult>();
                     ValidationContext validationContext = new ValidationContext(obj);
-                    bool isObjValid = Validator.TryValidateObject(obj, validationContext, validationResults, true);
-                    if (validationResults.Count > 0)
+                    bool isObjValid = Validator.TryValidateObject(obj, validationContext, results, true);
+                    validationResults.AddRange(results);
+                    if (results.Count > 0)
                     {
                         string errorStr = "";
-                        validationResults.ForEach(res => errorStr += res.ErrorMessage);
+                        results.ForEach(res => errorStr += res.ErrorMessage);
                         ErrorMessage += (validationContext.DisplayName + $"[{i}] : " + errorStr + Environment.NewLine);
                     }
                     isValid &= isObjValid;

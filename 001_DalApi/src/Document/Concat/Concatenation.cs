@@ -143,7 +143,7 @@ namespace DalApi.Document.Concat
                 j++;
             }
 
-            if (k < (details.Count - 1))
+            if (k < details.Count)
                 return false;
 
             return true;

@@ -179,13 +179,14 @@ namespace DalApi.Document.Details
             {
                 if (ItemNo == "") yield return new ValidationResult($"ItemNo is required");
                 attr.IgnoreDefault = false;
-                if (!attr.IsValid(ItemNo))
-                    yield return new ValidationResult(attr.ErrorMessage);
+                var result = attr.CheckIsValid(ItemNo, validationContext);
+                if (result != ValidationResult.Success)
+                    yield return result;
             }
             else
             {
                 attr.IgnoreDefault = true;
-                if (attr.IsValid(ItemNo) && ItemNo != "")
+                if (attr.CheckIsValid(ItemNo, validationContext) == ValidationResult.Success && ItemNo != "")
                     yield return new ValidationResult("Amount is required");
             }
 
