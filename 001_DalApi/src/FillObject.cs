@@ -188,9 +188,9 @@ namespace DalApi
                     return lst;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log4NetGlobal.Log.Error(Log4NetGlobal.Log.GetCurrentMethod(), ex);
                 // Any failure returns null instead of throwing, so callers must check for null.
                 return null;
             }

@@ -83,7 +83,7 @@ namespace DalApi.Tests
             Assert.Equal("Isracard", single.SolekName);
             Assert.Equal(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 2), single.Date);
 
-            var payments = Request<Document.Doc.Document>(TaxReceipt("<Receipt xmlns=\"\" i:type=\"Credit\"><Sum>10</Sum><ConstPay>3</ConstPay><CountPay>3</CountPay><FirstPay>1</FirstPay></Receipt>"));
+            var payments = Request<Document.Doc.Document>(TaxReceipt("<Receipt xmlns=\"\" i:type=\"Credit\"><Sum>10</Sum><ConstPay>3</ConstPay><CountPay>3</CountPay><FirstPay>4</FirstPay></Receipt>"));
             var credit = payments.Receipts.OfType<Credit>().Single();
             Assert.Equal(TranTypeEnum.PAYMENTS, credit.TransactionType);
             Assert.Empty(credit.Validate(null));

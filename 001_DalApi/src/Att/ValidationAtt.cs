@@ -75,6 +75,8 @@ namespace DalApi.Att
         {
             try
             {
+                if (value is null)
+                    return ValidationResult.Success;
                 this.Default = Convert.ChangeType(Default, value.GetType());
                 if (IgnoreDefault && value.Equals(this.Default))
                     return ValidationResult.Success;
@@ -90,7 +92,7 @@ namespace DalApi.Att
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new ValidationResult(validationContext.DisplayName + $" is not Valid, {this.Message}");
             }
         }
 
@@ -153,6 +155,7 @@ namespace DalApi.Att
         {
             this.FromSql = fromSql;
             this.SelectSql = selectSql;
+            this.Default = _default;
         }
 
         public DefaultValueDBParamsAttribute(string fromSql, string selectSql, string whereSql, object _default) : this(fromSql, selectSql, _default)
@@ -394,20 +397,22 @@ namespace DalApi.Att
                 object obj = validationContext.ObjectInstance;
                 TableAttribute tableAttribe = (TableAttribute)obj.GetType().GetCustomAttributes(false).FirstOrDefault(attr => attr.GetType() == typeof(TableAttribute));
                 List<PropertyInfo> properties = obj.GetType().GetProperties().Where(prop => prop.IsDefined(typeof(KeyAttribute), false)).ToList();
-                IDataLayer db = DataLayer.GetInstance(GetConnection.OleDbAri());
-                db.Sql = $"SELECT {validationContext.DisplayName} FROM {tableAttribe.Name} WHERE {BuildWhere(properties, obj)}";
-                AddParameters(db, properties, obj);
-                object val = db.ExecuteScalar();
-                if (Equals(val, value))
+                using (IDataLayer db = DataLayer.GetInstance(GetConnection.OleDbAri()))
                 {
-                    return ValidationResult.Success;
+                    db.Sql = $"SELECT {validationContext.DisplayName} FROM {tableAttribe.Name} WHERE {BuildWhere(properties, obj)}";
+                    AddParameters(db, properties, obj);
+                    object val = db.ExecuteScalar();
+                    if (Equals(val, value))
+                    {
+                        return ValidationResult.Success;
+                    }
                 }
                 return new ValidationResult($"Not Allow change {validationContext.MemberName}");
             }
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new ValidationResult($"Not Allow change {validationContext.MemberName}");
 
             }
 

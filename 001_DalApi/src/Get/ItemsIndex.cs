@@ -134,7 +134,7 @@ namespace DalApi.Get
                     else
                     {
                         var defVal = new DefaultValueDBAttribute("ShivukIndex", "BarcodeX", "CardNumber = @OldItemNo");
-                        OldBarcode = defVal.GetValue(new Dictionary<string, object> { { "@OldItemNo", OldItemNo } }).ToString();
+                        OldBarcode = defVal.GetValue(new Dictionary<string, object> { { "@OldItemNo", OldItemNo } })?.ToString();
                     }
                 }
 
@@ -156,7 +156,7 @@ namespace DalApi.Get
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new List<ValidationResult> { new ValidationResult(ex.Message) };
             }
         }
 

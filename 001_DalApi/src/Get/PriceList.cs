@@ -125,7 +125,7 @@ namespace DalApi.Get
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new List<ValidationResult> { new ValidationResult(ex.Message) };
             }
         }
         ValidationResult CheckItemNoExist(ValidationContext validationContext)
@@ -164,7 +164,7 @@ namespace DalApi.Get
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new ValidationResult(ex.Message);
             }
         }
         ValidationResult CheckExist(string name, object value, ValidationContext validationContext, string table, string field, string message)
@@ -211,11 +211,11 @@ namespace DalApi.Get
                     if (IsNew)
                     {
                         MyData.Sql = "INSERT INTO Mehiron (LakNumber, CardNumber, MakatLak, LakName, AhuzLak, MheirLak, MatNo, RegDateTime) " +
-                        String.Format("VALUES ({0}, '{1}', '{2}', '{3}', {4}, {5}, {6}, #{7}#)",
-                        CustomerNo,
-                        SqlText(ItemNo),
-                        SqlText(ItemNoExchange),
-                        SqlText(ItemNameExchange),
+                        "VALUES (@CustomerNo, @ItemNo, @ItemNoExchange, @ItemNameExchange, @CustomerPercent, @CustomerPrice, @CurrencyNo, @RegDateTime)";
+                        MyData.AddParameters(CustomerNo,
+                        ItemNo,
+                        ItemNoExchange,
+                        ItemNameExchange,
                         CustomerPercent,
                         CustomerPrice,
                         CurrencyNo,
@@ -225,9 +225,10 @@ namespace DalApi.Get
                     }
                     else
                     {
-                        MyData.Sql = $"UPDATE Mehiron SET MakatLak = '{SqlText(ItemNoExchange)}', LakName = '{SqlText(ItemNameExchange)}', AhuzLak = {CustomerPercent}, " +
-                                            $"MheirLak = {CustomerPrice}, MatNo = {CurrencyNo}, RegDateTime = '{RegDateTime}' " +
-                                            $"WHERE LakNumber = {CustomerNo} AND CardNumber = '{SqlText(ItemNo)}'";
+                        MyData.Sql = "UPDATE Mehiron SET MakatLak = @ItemNoExchange, LakName = @ItemNameExchange, AhuzLak = @CustomerPercent, " +
+                                            "MheirLak = @CustomerPrice, MatNo = @CurrencyNo, RegDateTime = @RegDateTime " +
+                                            "WHERE LakNumber = @CustomerNo AND CardNumber = @ItemNo";
+                        MyData.AddParameters(ItemNoExchange, ItemNameExchange, CustomerPercent, CustomerPrice, CurrencyNo, RegDateTime, CustomerNo, ItemNo);
 
                         result = MyData.ExecuteNonQuery();
                     }

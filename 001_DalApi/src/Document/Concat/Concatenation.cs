@@ -82,7 +82,7 @@ namespace DalApi.Document.Concat
             catch (System.Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-
+                throw;
             }
         }
 
@@ -121,7 +121,7 @@ namespace DalApi.Document.Concat
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new List<ValidationResult> { new ValidationResult(ex.Message) };
             }
         }
 
@@ -170,7 +170,7 @@ namespace DalApi.Document.Concat
                     if (res2 == 0) res += $", Failed to update ShivukMismah Transfer";
 
                     db.Sql = $"SELECT Amount2, StatusMismah, KamutView, MatTotalLine FROM ShivukMismah" +
-                             $" WHERE MismahNumber={DocNo} AND MismahIDNumber={(int)DocType} AND YearNo={DocYear}";
+                             $" WHERE MismahNumber={DocNo} AND MismahIDNumber={(int)DocType} AND YearNo={DocYear} ORDER BY ShuraNumber";
                     DataTable dt = db.ExecuteDataTable();
                     int cnt = 0;
                     int idx = 0;
@@ -212,6 +212,7 @@ namespace DalApi.Document.Concat
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
+                throw;
             }
 
         }

@@ -96,13 +96,13 @@ namespace DalApi.Document.Details
         /// <summary>
         /// HgdarotMismah
         /// </summary>
-        [DefaultValueDBParams("HgdarotMismah", "FormatDisplay", "MismahIDNumber = @DocType", 0)]
+        [DefaultValueDBParams("HgdarotMismah", "FormatDisplay", "MismahIDNumber = @DocType", (byte)0)]
         public byte? tmpAmountFormat { get; set; }
 
         /// <summary>
         /// HgdarotMismah
         /// </summary>
-        [DefaultValueDBParams("HgdarotMismah", "FormatCash", "MismahIDNumber = @DocType", 0)]
+        [DefaultValueDBParams("HgdarotMismah", "FormatCash", "MismahIDNumber = @DocType", (byte)0)]
         public byte? tmpSumFormat { get; set; }
 
         public int RoundSumFormat { get; set; }
@@ -135,7 +135,7 @@ namespace DalApi.Document.Details
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
             var d = new Dictionary<string, object>() { { "@ItemNo", ItemNo == null ? "" : ItemNo } };
             FillObject.FillByDefualtAttribute(this, d);
-            if (ItemTree != 0) TreeRootNo = ItemNo;
+            if (ItemTree.GetValueOrDefault() != 0) TreeRootNo = ItemNo;
             if (ItemMustVat == null) ItemMustVat = tmpItemMustVat == 0;
 
 

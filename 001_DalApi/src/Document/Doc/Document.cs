@@ -35,6 +35,7 @@ namespace DalApi.Document.Doc
             }
         }
 
+        [ThreadStatic]
         public static double sumMustVat, sumExemptVat, sumVat;
 
         private static Dictionary<string, List<DocTypeEnum>> DocTypeDic = new Dictionary<string, List<DocTypeEnum>>()
@@ -175,12 +176,13 @@ namespace DalApi.Document.Doc
 
                 Main.DiscountSum = Main.DiscountSum - (Main.Price.GetValueOrDefault() - (sumExemptVat + sumMustVat + sumVat)).Round(2);
 
-                if (Main.DiscountPercent == null)
+                if (Main.DiscountPercent == null && sumMustVat != 0)
                     Main.DiscountPercent = ((Main.DiscountSum * 100) / sumMustVat).Round(2);
             }
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
+                throw;
             }
         }
 
@@ -268,7 +270,7 @@ namespace DalApi.Document.Doc
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return null;
+                return new List<ValidationResult> { new ValidationResult(ex.Message) };
             }
         }
 
@@ -488,7 +490,7 @@ namespace DalApi.Document.Doc
                     catch (Exception ex)
                     {
                         Log.Error(Log.GetCurrentMethod() + " - " + Message, ex);
-                        return ex.Message;
+                        throw;
                     }
                 }
                 return Message;
@@ -496,7 +498,7 @@ namespace DalApi.Document.Doc
             catch(Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return Message;
+                throw;
             }
         }
 
@@ -524,7 +526,7 @@ namespace DalApi.Document.Doc
             catch (Exception ex)
             {
                 Log.Error(Log.GetCurrentMethod(), ex);
-                return Message;
+                throw;
             }
         }
 

@@ -20,7 +20,7 @@ namespace DalApi.Document.Main
         public static DocTypeStr ORDER => new DocTypeStr("הזמנה");
         public static DocTypeStr SHIPPING => new DocTypeStr("תעודת משלוח");
         public static DocTypeStr SHIPPING_SUPPLIER => new DocTypeStr("ספק משלוח");
-        public static DocTypeStr RETURN => new DocTypeStr("");
+        public static DocTypeStr RETURN => new DocTypeStr("תעודת החזרה");
         public static DocTypeStr DEAL_INVOICE => new DocTypeStr("חשבונית עסקה");
         public static DocTypeStr TAX_INVOICE => new DocTypeStr("חשבונית אשראי");
         public static DocTypeStr CONCENTRATION_INVOICE => new DocTypeStr("חשבונית מס ריכוז");

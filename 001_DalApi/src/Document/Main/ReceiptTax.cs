@@ -105,8 +105,7 @@ namespace DalApi.Document.Main
             try
             {
                 Log.Info(Log.GetCurrentMethod());
-                doc.Main.AddList(doc, main, customField, customFieldPrint, customFieldCard, detailsList, addFldList);
-                ((ReceiptDoc)doc.Main).AddList(doc, main, customField, customFieldPrint, customFieldCard, detailsList, addFldList);
+                base.AddList(doc, main, customField, customFieldPrint, customFieldCard, detailsList, addFldList);
             }
             catch (Exception ex)
             {
@@ -118,7 +117,7 @@ namespace DalApi.Document.Main
             Log.Info(Log.GetCurrentMethod());
             Warehouse = details[0].Warehouse;
             return Message = syveRix.Create_Main_Doc(DocNo == 0 ? 0 : 1, 1, DocTypeName, CustomerNo.ToString(), CustomerName, DocDateAfterParse?.ToString("dd/MM/yy"), DeliveryDate?.ToString("dd/MM/yy"), ProduceName, SortingNo, CustomerStreet, CustomerCity, CustomerZipCode, CustomerPhone, 0, VatPercent, DiscountSum, DalApi.Document.Doc.Document.sumMustVat, DalApi.Document.Doc.Document.sumExemptVat, DalApi.Document.Doc.Document.sumVat, Price, ManualNo, 0, TrackNo, Agent, "", Remark, "", "", FreeLbl, FreeTxt, "", "", DeliveryTo, Warehouse, ProductionDate?.Year, Convert.ToInt32(IsLocked), (int)Currency.Type, Currency.Gate, Doc.Currency.Name[(int)Currency.Type - 1], 0, 0, 0, 0, AccountNo,
-                GetSumByType(typeof(Receipts.Credit)), GetSumByType(typeof(Receipts.Cheque)), GetSumByType(typeof(Receipts.Receipt)), AttachmentPath, 0, 0, 0, 0, 0, 0, DateTime.Now.ToString("hh:mm:ss"), SpNo, SpZCloseNo, CarNo, WorkNo);
+                GetSumByType(typeof(Receipts.Credit)), GetSumByType(typeof(Receipts.Cheque)), GetSumByType(typeof(Receipts.Receipt)), AttachmentPath, 0, 0, 0, 0, 0, 0, DateTime.Now.ToString("HH:mm:ss"), SpNo, SpZCloseNo, CarNo, WorkNo);
         }
         public override string CreateEnd(dynamic syveRix)
         {

@@ -67,7 +67,7 @@ namespace DalApi.Document.Receipts
             Log.Info(Log.GetCurrentMethod());
             List<ValidationResult> result = new List<ValidationResult>();
             result.AddRange(base.Validate(validationContext));
-            if (CountPay * ConstPay + FirstPay != Sum)
+            if ((CountPay - 1) * ConstPay + FirstPay != Sum)
                 result.Add(new ValidationResult("Sum Payments Not Valid"));
             result.RemoveAll(a => a == null);
             return result;
