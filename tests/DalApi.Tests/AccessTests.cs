@@ -95,6 +95,7 @@ namespace DalApi.Tests
             Assert.Equal("הזמנה", Document.Main.DocTypeStr.ConvertToDocTypeStr(DocTypeEnum.ORDER).Value);
             Assert.Equal("חשבונית מס/קבלה", Document.Main.DocTypeStr.ConvertToDocTypeStr(DocTypeEnum.TAX_RECEIPT_INVOICE).Value);
             Assert.Null(Document.Main.DocTypeStr.ConvertToDocTypeStr(DocTypeEnum.TAX_CREDIT_INVOICE).Value);
+            Assert.Equal(Document.Main.DocTypeStr.DocTypeDic[210], Document.Main.DocTypeStr.ConvertToDocTypeStr(DocTypeEnum.RETURN).Value);
             Assert.Equal("תעודת משלוח", Document.Main.DocTypeStr.DocTypeDic[200]);
         }
     }

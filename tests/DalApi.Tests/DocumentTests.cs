@@ -74,11 +74,14 @@ namespace DalApi.Tests
         public void AnInventoryLineIsInsertedThroughItsOwnInsert()
         {
             var document = Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10), 10, "SHIPPING"));
-            var line = new DocsDtlsInvntry(true, 0, 0, false, 0) { ItemNo = "B200", ItemName = "Gadget", Amount = 3 };
+            var line = new DocsDtlsInvntry(true, 0, 5, false, 7) { ItemNo = "B200", ItemName = "Gadget", Amount = 3 };
             line.SetDefault();
             document.Details.Add(line);
             int number = DocumentAction.Create(document);
             Assert.Equal(3.0, Scalar($"SELECT Amount FROM ShivukMismah WHERE MismahIDNumber = 200 AND MismahNumber = {number} AND ParitNumber = 'B200'"));
+            var engine = new Engine();
+            line.Insert(engine, document.Main);
+            Assert.Equal(new object[] { 5.0, 7.0 }, engine.Line.Skip(engine.Line.Length - 3).Take(2));
         }
 
         [Fact]
@@ -90,6 +93,35 @@ namespace DalApi.Tests
             Assert.NotEmpty(Errors(Request<Document.Doc.Document>(Order(Line("ZZ-9", 2, 6, 12), 12))).Single());
             var unknown = Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10), 10, main: "<m:DocTypeName>no such type</m:DocTypeName>"));
             Assert.Equal(0, DocumentAction.Create(unknown));
+            var refused = new Engine() { Answer = "Disk full" };
+            Assert.Throws<DocumentException>(() => unknown.CreateDetails(refused));
+            var receipt = Request<Document.Doc.Document>(ReceiptTests.WithPayments(null, "<m:CustomerNo>1001</m:CustomerNo><m:DocType>RECEIPT</m:DocType><m:Price>10</m:Price>", ReceiptTests.Cheque));
+            Assert.Throws<DocumentException>(() => receipt.CreatePayments(refused));
+        }
+
+        [Fact]
+        public void EachRequestKeepsItsOwnTotals()
+        {
+            var order = Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10), 10));
+            var other = new System.Threading.Thread(() => Request<Document.Doc.Document>(Order(Line("B200", 1, 25, 25), 25)));
+            other.Start();
+            other.Join();
+            int number = DocumentAction.Create(order);
+            Assert.Equal(1.7, Scalar($"SELECT TotalMaam FROM MainMismah WHERE MismahIDNumber = 100 AND MismahNumber = {number}"));
+
+            var exempt = Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10).Replace("<d:ItemName>", "<d:ItemMustVat>false</d:ItemMustVat><d:ItemName>"), 10));
+            Assert.Equal(10, exempt.Main.Price);
+            Assert.Null(exempt.Main.DiscountPercent);
+
+            Sql(Ari, "UPDATE Maam SET MaamAhuz = NULL");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Request<Document.Doc.Document>(Order(Line("A100", 1, 10, 10), 10)));
+            }
+            finally
+            {
+                Sql(Ari, "UPDATE Maam SET MaamAhuz = 17");
+            }
         }
     }
 }

@@ -63,6 +63,8 @@ namespace DalApi.Tests
         {
             string lines = Line("A100", 2, 10, 20) + Line("B200", 1, 25, 25);
             int order = Create(Order(lines, 45));
+            Sql(Ari, $"INSERT INTO ShivukMismah SELECT * FROM ShivukMismah WHERE MismahIDNumber = 100 AND MismahNumber = {order} AND ShuraNumber = 1");
+            Sql(Ari, $"DELETE FROM ShivukMismah WHERE rowid = (SELECT MIN(rowid) FROM ShivukMismah WHERE MismahIDNumber = 100 AND MismahNumber = {order} AND ShuraNumber = 1)");
             var note = Request<Document.Doc.Document>(Note(order, lines, 45));
             Assert.Equal(1001, note.Concat.CustomerNo);
             Assert.Empty(Errors(note));
@@ -72,10 +74,11 @@ namespace DalApi.Tests
             Assert.Equal("סגור", Scalar($"SELECT MismahLocked FROM MainMismah WHERE MismahType = '{Order100}' AND MismahNumber = {order}"));
             Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM ShivukMismah WHERE MismahType = '{Order100}' AND MismahNumber = {order} AND Transfer = -1")));
             Assert.Equal((double)order, Scalar($"SELECT BFMismahNumber FROM ShivukMismah WHERE MismahIDNumber = 200 AND MismahNumber = {number} AND ShuraNumber = 1"));
-            Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM UP_ShivukMismah WHERE MismahNumber = {order}")));
+            Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM UP_ShivukMismah WHERE MismahNumber = {order} AND Amount = Amount2")));
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM UP_MainMismah WHERE MismahNumber = {order}")));
             Assert.Equal((double)number, Scalar($"SELECT ToMismahNumber FROM MismahLog WHERE MismahNumber = {order} AND MismahType = '{Order100}'"));
             Assert.Contains("Concat document is closed", Errors(Request<Document.Doc.Document>(Note(order, lines, 45))));
+            Assert.Contains("Failed to update ShivukMismah BF", Assert.Throws<Exception>(() => note.Concat.Concat(9999, note.Main)).Message);
         }
 
         [Fact]
@@ -89,6 +92,7 @@ namespace DalApi.Tests
             Assert.Contains($"{order} Details are diffrent", Errors(Request<Document.Doc.Document>(Note(order, Line("B200", 1, 25, 25), 25))));
             int twoLines = Create(Order(lines + Line("B200", 1, 25, 25), 45));
             Assert.Contains($"{twoLines} Details are diffrent", Errors(Request<Document.Doc.Document>(Note(twoLines, lines, 20))));
+            Assert.NotEmpty(Errors(Request<Document.Doc.Document>(Note(order, "", 20).Replace("<Details></Details>", ""))));
         }
     }
 }

@@ -84,6 +84,15 @@ namespace DalApi.Tests
                 return (T)serializer.ReadObject(reader);
         }
 
+        /// <summary>The engine where a test reads what the project hands it: keeps the last line, answers as told.</summary>
+        public class Engine
+        {
+            public string Answer = "Create";
+            public object[] Line;
+            public string Create_Line_Doc(params object[] a) { Line = a; return Answer; }
+            public string Create_ShekINF(params object[] a) { return Answer; }
+        }
+
         /// <summary>Validates a request as the web service does before it calls a job.</summary>
         public static List<string> Errors(object request)
         {

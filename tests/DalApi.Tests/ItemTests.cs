@@ -52,6 +52,8 @@ namespace DalApi.Tests
             Assert.Single(ItemsIndex.SelectItem("NEW2"));
             Assert.Empty(ItemsIndex.SelectItem("NEW123456789"));
             Assert.Contains("OldItemNo does not exist", Errors(NewItem("NEW3", "4444444444444", "NOSUCH")).Single());
+            Sql(Ari, "INSERT INTO ShivukIndex (CardNumber, CardName) VALUES ('OLD1', 'No barcode')");
+            Assert.Empty(Errors(NewItem("NEW4", "5555555555555", "OLD1")));
         }
 
         [Fact]
@@ -89,6 +91,15 @@ namespace DalApi.Tests
             var byShortBarcode = NewPrice("729000000002", 0, 30);
             Assert.Empty(Errors(byShortBarcode));
             Assert.Equal("B200", byShortBarcode.ItemNo);
+            Assert.Null(byShortBarcode.CurrencyNo);
+            byShortBarcode.RegDateTime = new DateTime(Year, 3, 5);
+            Assert.True(byShortBarcode.Add());
+            Assert.Equal(new DateTime(Year, 3, 5), Scalar("SELECT RegDateTime FROM Mehiron WHERE CardNumber = 'B200'"));
+            var update = NewPrice("B200", 0, 35);
+            Assert.Empty(Errors(update));
+            update.CurrencyNo = null;
+            Assert.True(update.Add());
+            Assert.Equal(35.0, Scalar("SELECT MheirLak FROM Mehiron WHERE CardNumber = 'B200'"));
             Assert.Contains("This PriceList already exists", string.Join(",", Errors(NewPrice("C1", 5, isNew: false))));
             Assert.Contains("ItemNo not valid, Item does not exist", Errors(NewPrice("NOSUCH", 5)));
             Assert.Contains("CustomerPercent or CustomerPrice must have a value", Errors(NewPrice("C2", 0)));

@@ -38,6 +38,12 @@ namespace DalApi.Tests
             var lines = Receipt.Select(ReceiptDocTypeEnum.TAX_RECEIPT_INVOICE, number);
             Assert.Equal(new[] { "ש", "א" }, lines.Select(r => r.Type));
             Assert.Equal(new double?[] { 10, 10 }, lines.Select(r => r.Sum));
+
+            var listed = new Document.Doc.Document();
+            var none = new List<CustomFields>();
+            document.Main.AddList(listed, document.Main, none, none, none, document.Details, none);
+            Assert.Same(document.Main, listed.Main);
+            Assert.Equal(document.Details, listed.Details);
         }
 
         [Fact]

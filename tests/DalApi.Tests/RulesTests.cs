@@ -47,6 +47,7 @@ namespace DalApi.Tests
             var attr = new DefaultValueDBAttribute("ShivukIndex", "Loazi", "CardNumber = @ItemNo");
             Assert.Null(attr.GetValue(new Dictionary<string, object>() { { "@ItemNo", "A100" } }));
             Assert.Equal(10.0, new DefaultValueDBAttribute("ShivukIndex", "SelCash", "CardNumber = @ItemNo").GetValue(new Dictionary<string, object>() { { "@ItemNo", "A100" } }));
+            Assert.Equal("none", new DefaultValueDBParamsAttribute("ShivukIndex", "Loazi", "CardNumber = @ItemNo", "none").GetValue(new Dictionary<string, object>() { { "@ItemNo", "A100" } }));
         }
 
         [Fact]
@@ -63,6 +64,7 @@ namespace DalApi.Tests
             var bank = new CheckExistAttribute("Card", "CardNumber", 0, "AND SugID='ב'", "not a bank");
             Assert.Equal(ValidationResult.Success, bank.CheckIsValid(12, context));
             Assert.Contains("not a bank", bank.CheckIsValid(1001, context).ErrorMessage);
+            Assert.NotEqual(ValidationResult.Success, new CheckExistAttribute("Card", "CardNumber", "none").CheckIsValid(1001, context));
         }
     }
 }
