@@ -88,6 +88,7 @@ namespace DalApi.Tests
             var byBarcode = NewPrice("7290000000011", 5);
             Assert.Empty(Errors(byBarcode));
             Assert.Equal("A100", byBarcode.ItemNo);
+            Assert.False(byBarcode.IsNew);
             var byShortBarcode = NewPrice("729000000002", 0, 30);
             Assert.Empty(Errors(byShortBarcode));
             Assert.Equal("B200", byShortBarcode.ItemNo);

@@ -108,6 +108,7 @@ namespace DalApi.Get
             {
                 Log.Info(Log.GetCurrentMethod());
                 List<ValidationResult> result = new List<ValidationResult>();
+                result.Add(CheckItemNoExist(new ValidationContext(this)));
                 CheckExistAttribute att = new CheckExistAttribute("Mehiron", "LakNumber", 0, $" AND CardNumber = '{SqlText(ItemNo)}'", "This PriceList already exists");
                 att.IgnoreDefault = false;
                 var v = att.CheckIsValid(CustomerNo, validationContext);
@@ -116,7 +117,6 @@ namespace DalApi.Get
                 if (IsNew && v == ValidationResult.Success)
                     IsNew = false;
 
-                result.Add(CheckItemNoExist(validationContext));
                 if (CustomerPercent == 0 && CustomerPrice == 0)
                     result.Add(new ValidationResult("CustomerPercent or CustomerPrice must have a value"));
                 result.RemoveAll(r => r == null);
