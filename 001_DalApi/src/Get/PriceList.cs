@@ -214,8 +214,8 @@ namespace DalApi.Get
                         "VALUES (@CustomerNo, @ItemNo, @ItemNoExchange, @ItemNameExchange, @CustomerPercent, @CustomerPrice, @CurrencyNo, @RegDateTime)";
                         MyData.AddParameters(CustomerNo,
                         ItemNo,
-                        ItemNoExchange,
-                        ItemNameExchange,
+                        ItemNoExchange ?? "",
+                        ItemNameExchange ?? "",
                         CustomerPercent,
                         CustomerPrice,
                         CurrencyNo,
@@ -228,7 +228,7 @@ namespace DalApi.Get
                         MyData.Sql = "UPDATE Mehiron SET MakatLak = @ItemNoExchange, LakName = @ItemNameExchange, AhuzLak = @CustomerPercent, " +
                                             "MheirLak = @CustomerPrice, MatNo = @CurrencyNo, RegDateTime = @RegDateTime " +
                                             "WHERE LakNumber = @CustomerNo AND CardNumber = @ItemNo";
-                        MyData.AddParameters(ItemNoExchange, ItemNameExchange, CustomerPercent, CustomerPrice, CurrencyNo, RegDateTime, CustomerNo, ItemNo);
+                        MyData.AddParameters(ItemNoExchange ?? "", ItemNameExchange ?? "", CustomerPercent, CustomerPrice, CurrencyNo, RegDateTime, CustomerNo, ItemNo);
 
                         result = MyData.ExecuteNonQuery();
                     }
