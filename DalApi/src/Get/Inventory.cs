@@ -69,7 +69,7 @@ namespace DalApi.Get
             var where = "WHERE";
 
             if (includeOrderOpen)
-                where += string.Format(" ((ShivukMismah.MlayIdkun = 1) OR (ShivukMismah.MismahIDNumber IN({0},{1}) AND ShivukMismah.Transfer=0))", 100, 500);
+                where += string.Format(" ((ShivukMismah.MlayIdkun = 1) OR (ShivukMismah.MismahIDNumber IN({0},{1}) AND ShivukMismah.Transfer=0))", (int)DocTypeEnum.ORDER, (int)DocTypeEnum.PURCHASE_ORDER);
             else
                 where += " ShivukMismah.MlayIdkun = 1";
             if (onlyItemManageInventory)

@@ -49,8 +49,8 @@ namespace DalApi.Document.Doc
             try
             {
                 Log.Info(Log.GetCurrentMethod());
-                var settings = GetDocSetting("MismahID", docType).SerialNo;
-                if (settings != 100 && settings != 1010)
+                var serialNo = GetDocSetting("MismahID", docType).SerialNo;
+                if (serialNo != (int)DocTypeEnum.ORDER && serialNo != (int)DocTypeEnum.PRICE_OFFER)
                     return false;
 
                 using (var conn = DataLayer.GetInstance(GetConnection.OleDbAri()))

@@ -73,17 +73,17 @@ namespace DalApi.Document.Main
 
         public static Dictionary<int, string> DocTypeDic = new Dictionary<int, string>
         {
-            { 100,"הזמנה"},
-            { 200,"תעודת משלוח"},
-            { 205,"תעודת משלוח סוכן"},
-            { 210,"תעודת החזרה" },
-            { 300,"חשבונית עסקה" },
-            { 305,"חשבונית אשראי" },
-            { 310,"חשבונית מס ריכוז" },
-            { 320,"חשבונית מס/קבלה" },
-            { 400,"קבלה" },
-            { 500,"הזמנת רכש מספק"},
-            { 1010,"הצעת מחיר" }
+            { (int)DocTypeEnum.ORDER,"הזמנה"},
+            { (int)DocTypeEnum.SHIPPING,"תעודת משלוח"},
+            { (int)DocTypeEnum.SHIPPING_SUPPLIER,"תעודת משלוח סוכן"},
+            { (int)DocTypeEnum.RETURN,"תעודת החזרה" },
+            { (int)DocTypeEnum.DEAL_INVOICE,"חשבונית עסקה" },
+            { (int)DocTypeEnum.TAX_INVOICE,"חשבונית אשראי" },
+            { (int)DocTypeEnum.CONCENTRATION_INVOICE,"חשבונית מס ריכוז" },
+            { (int)DocTypeEnum.TAX_RECEIPT_INVOICE,"חשבונית מס/קבלה" },
+            { (int)DocTypeEnum.RECEIPT,"קבלה" },
+            { (int)DocTypeEnum.PURCHASE_ORDER,"הזמנת רכש מספק"},
+            { (int)DocTypeEnum.PRICE_OFFER,"הצעת מחיר" }
         };
     }
 }
