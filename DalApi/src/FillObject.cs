@@ -40,10 +40,7 @@ namespace DalApi
                     {
                         DefaultValueDBAttribute attr = attrs as DefaultValueDBAttribute;
                         if (prop.GetValue(instance) == null)
-                        {
-                            object ob = attr.GetValue(param);
-                            prop.SetValue(instance, ob);
-                        }
+                            prop.SetValue(instance, attr.GetValue(param));
                     }
                     attrs = prop.GetCustomAttribute(typeof(CustomDefaultValueAttribute));
                     if (attrs != null)
@@ -121,10 +118,7 @@ namespace DalApi
                 {
                     DefaultValueDBParamsAttribute attr = attrs as DefaultValueDBParamsAttribute;
                     if (prop.GetValue(instance) == null)
-                    {
-                        object ob = attr.GetValue(param);
-                        prop.SetValue(instance, ob);
-                    }
+                        prop.SetValue(instance, attr.GetValue(param));
                 }
 
             }

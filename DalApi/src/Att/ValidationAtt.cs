@@ -395,11 +395,11 @@ namespace DalApi.Att
             try
             {
                 object obj = validationContext.ObjectInstance;
-                TableAttribute tableAttribe = (TableAttribute)obj.GetType().GetCustomAttributes(false).FirstOrDefault(attr => attr.GetType() == typeof(TableAttribute));
+                TableAttribute tableAttribute = (TableAttribute)obj.GetType().GetCustomAttributes(false).FirstOrDefault(attr => attr.GetType() == typeof(TableAttribute));
                 List<PropertyInfo> properties = obj.GetType().GetProperties().Where(prop => prop.IsDefined(typeof(KeyAttribute), false)).ToList();
                 using (IDataLayer db = DataLayer.GetInstance(GetConnection.OleDbAri()))
                 {
-                    db.Sql = $"SELECT {validationContext.DisplayName} FROM {tableAttribe.Name} WHERE {BuildWhere(properties, obj)}";
+                    db.Sql = $"SELECT {validationContext.DisplayName} FROM {tableAttribute.Name} WHERE {BuildWhere(properties, obj)}";
                     AddParameters(db, properties, obj);
                     object val = db.ExecuteScalar();
                     if (Equals(val, value))

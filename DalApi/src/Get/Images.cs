@@ -34,9 +34,7 @@ namespace DalApi.Get
         {
             string where = "WHERE ShivukIndex.RegDateTime>=#" + fromDate.ToString("MM/dd/yy") + "#";
 
-            var Items = SelectByWhere(where);
-
-            return Items;
+            return SelectByWhere(where);
         }
 
         /// <summary>
@@ -46,12 +44,10 @@ namespace DalApi.Get
         public static List<Images> Select(string itemNo)
         {
             string where = "WHERE ScanTable.CardNumber='" + (itemNo ?? "").Replace("'", "''") + "'";
-            var res = SelectByWhere(where);
-
-            return res;
+            return SelectByWhere(where);
         }
 
-        private static List<Images> SelectByWhere(string @where)
+        private static List<Images> SelectByWhere(string where)
         {
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
 
@@ -61,7 +57,7 @@ namespace DalApi.Get
                 Dal.Sql = "SELECT ScanTable.CardNumber AS ItemNo,"
                 + "ScanTable.PicNumber & '-' & ScanTable.CardNumber & '.' & ScanTable.ExtensionNameX AS Path "
                 + "FROM ScanTable INNER JOIN ShivukIndex "
-                + "ON ShivukIndex.CardNumber=ScanTable.CardNumber " + @where;
+                + "ON ShivukIndex.CardNumber=ScanTable.CardNumber " + where;
 
                 var dt = Dal.ExecuteDataTable();
                 foreach (DataRow row in dt.Rows)

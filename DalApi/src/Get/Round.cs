@@ -50,12 +50,12 @@ namespace DalApi.Get
         /// <summary>
         /// Select Round By  Doc Type
         /// </summary>
-        /// <param name="docNo"></param>
-        public static List<Round> Select(int docNo)
+        /// <param name="docType"></param>
+        public static List<Round> Select(int docType)
         {
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
 
-            var res = FillObject.FromDBList<Round>("Round", "", DalApi.Document.Main.DocTypeStr.DocTypeDic[docNo]);
+            var res = FillObject.FromDBList<Round>("Round", "", DalApi.Document.Main.DocTypeStr.DocTypeDic[docType]);
 
             foreach (var item in res)
             {

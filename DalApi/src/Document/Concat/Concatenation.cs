@@ -65,8 +65,8 @@ namespace DalApi.Document.Concat
 
                     //get customer account
                     db.Sql = $"SELECT LakouahCod FROM MainMismah WHERE MismahNumber={DocNo} AND MismahIDNumber={(int)DocType} AND YearNo={DocYear}";
-                    object session = db.ExecuteScalar(); ;
-                    CustomerNo = session == null ? 0 : (double)session;
+                    object customerNo = db.ExecuteScalar();
+                    CustomerNo = customerNo == null ? 0 : (double)customerNo;
                 }
                 //get Default Details
                 foreach (DocsDetails dtl in details)
@@ -125,18 +125,18 @@ namespace DalApi.Document.Concat
             }
         }
 
-        public bool CheckDetails(List<DocsDetails> Details)
+        public bool CheckDetails(List<DocsDetails> documentDetails)
         {
             //rows
             int j = 0;
             int k = 0;
-            while (j < Details.Count && k < details.Count)
+            while (j < documentDetails.Count && k < details.Count)
             {
-                if (Details[j].ItemNo == details[k].ItemNo &&
-                    !(Details[j].ItemNo == "" && details[k].ItemNo == "" && Details[j].ItemName != details[k].ItemName))
+                if (documentDetails[j].ItemNo == details[k].ItemNo &&
+                    !(documentDetails[j].ItemNo == "" && details[k].ItemNo == "" && documentDetails[j].ItemName != details[k].ItemName))
                 {
-                    if (!((Details[j].ItemName == details[k].ItemName && Details[j].Amount == details[k].Amount)) ||
-                        Extension.Round(Details[j].Price, 2) != Extension.Round(details[k].Price, 2))
+                    if (!((documentDetails[j].ItemName == details[k].ItemName && documentDetails[j].Amount == details[k].Amount)) ||
+                        Extension.Round(documentDetails[j].Price, 2) != Extension.Round(details[k].Price, 2))
                         return false;
                     k++;
                 }
@@ -149,7 +149,7 @@ namespace DalApi.Document.Concat
             return true;
         }
 
-        public void Concat(double docNo2, Document.Main.MainDocs main)
+        public void Concat(double mainDocNo, Document.Main.MainDocs main)
         {
             try
             {
@@ -160,7 +160,7 @@ namespace DalApi.Document.Concat
 
                     db.Sql = "UPDATE ShivukMismah " +
                              $"SET BFMismahNumber = {DocNo}, BFMismahType = '{Document.Main.DocTypeStr.DocTypeDic[(int)DocType]}', BFYearNo = {DocYear} " +
-                             $"WHERE MismahNumber = {docNo2} AND MismahType = '{Document.Main.DocTypeStr.DocTypeDic[(int)main.DocType]}' AND YearNo = {DB.GlobalSetting.Year}";
+                             $"WHERE MismahNumber = {mainDocNo} AND MismahType = '{Document.Main.DocTypeStr.DocTypeDic[(int)main.DocType]}' AND YearNo = {DB.GlobalSetting.Year}";
                     int res1 = db.ExecuteNonQuery();
                     if (res1 == 0) res += $"Failed to update ShivukMismah BF";
 
@@ -200,7 +200,7 @@ namespace DalApi.Document.Concat
                     if (res3 == 0) res += $", Failed to update UP_MainMismah";
 
                     db.Sql = "INSERT INTO MismahLog " +
-                             $"VALUES ({DocNo}, '{Document.Main.DocTypeStr.DocTypeDic[(int)DocType]}', {DocYear}, {docNo2}, '{Document.Main.DocTypeStr.DocTypeDic[(int)main.DocType]}', {DB.GlobalSetting.Year}, '{DateTime.Now.ToString("dd/MM/yy")}')";
+                             $"VALUES ({DocNo}, '{Document.Main.DocTypeStr.DocTypeDic[(int)DocType]}', {DocYear}, {mainDocNo}, '{Document.Main.DocTypeStr.DocTypeDic[(int)main.DocType]}', {DB.GlobalSetting.Year}, '{DateTime.Now.ToString("dd/MM/yy")}')";
                     int res5 = db.ExecuteNonQuery();
                     if (res5 == 0) res += $", Failed to update MismahLog";
 

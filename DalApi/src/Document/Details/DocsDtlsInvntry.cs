@@ -50,9 +50,7 @@ namespace DalApi.Document.Details
         public override string Insert(dynamic syveRix, Main.MainDocs main)
         {
             Log.Info(Log.GetCurrentMethod());
-            dynamic New_Line_Doc = syveRix.Create_Line_Doc(main.DocDateAfterParse?.ToString("dd/MM/yy"), Amount, 0, 0, ItemNo, ItemName, PriceUnit, DiscountPercent, Price, LineNo, 0, "", 0, 0, main.Agent, main.CustomerNo, Warehouse, 0, Currency.Type, DalApi.Document.Doc.Currency.Symbol[(int)Currency.Type - 1], Currency.Gate, 0, ItemMustVat == true ? 0 : 1, "", main.Status, 0, 0, 0, 0, main.VatPercent, 0, 0, 0, 0, 0, 0, 0, "", 0, UPInvntry, InvntryType, InvntryVal, InvntryVal2, 0);
-
-            return New_Line_Doc;
+            return syveRix.Create_Line_Doc(main.DocDateAfterParse?.ToString("dd/MM/yy"), Amount, 0, 0, ItemNo, ItemName, PriceUnit, DiscountPercent, Price, LineNo, 0, "", 0, 0, main.Agent, main.CustomerNo, Warehouse, 0, Currency.Type, DalApi.Document.Doc.Currency.Symbol[(int)Currency.Type - 1], Currency.Gate, 0, ItemMustVat == true ? 0 : 1, "", main.Status, 0, 0, 0, 0, main.VatPercent, 0, 0, 0, 0, 0, 0, 0, "", 0, UPInvntry, InvntryType, InvntryVal, InvntryVal2, 0);
         }
     }
 }

@@ -129,7 +129,7 @@ namespace DalApi.Document.Doc
             {
                 sumMustVat = (details.Where(d => d.ItemMustVat == true)).Sum(d => d.Price).Round(2);
                 sumExemptVat = (details.Where(d => d.ItemMustVat == false)).Sum(d => d.Price).Round(2);
-                sumVat = ((details.Where(d => d.ItemMustVat == true)).Sum(d => d.Price) * (Convert.ToDouble(vatPercent) / 100)).Round(2);
+                sumVat = ((details.Where(d => d.ItemMustVat == true)).Sum(d => d.Price) * (vatPercent / 100)).Round(2);
             }
             else
             {
@@ -175,10 +175,9 @@ namespace DalApi.Document.Doc
             if (!(obj2 is T))
                 return false;
 
-            var obj1 = (T)obj2;
-            foreach (var match in obj.GetType().GetProperties())
+            foreach (var property in obj.GetType().GetProperties())
             {
-                if (!object.Equals(match.GetValue(obj), match.GetValue(obj1)))
+                if (!object.Equals(property.GetValue(obj), property.GetValue(obj2)))
                     return false;
             }
             return true;

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Runtime.Serialization;
-using Ex = System.Diagnostics.Debug;
 
 namespace DalApi.Document.Receipts
 {
