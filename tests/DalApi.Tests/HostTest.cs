@@ -93,7 +93,7 @@ namespace DalApi.Tests
             public string Create_ShekINF(params object[] a) { return Answer; }
         }
 
-        /// <summary>Validates a request as the web service does before it calls a job.</summary>
+        /// <summary>Validates a request as the web service does before it calls DalApi.</summary>
         public static List<string> Errors(object request)
         {
             var results = new List<ValidationResult>();

@@ -281,8 +281,7 @@ namespace DalApi.Att
                 {
                     value_sec += int.Parse(sec2.Substring(k, 1));
                 }
-                bool valid = (first + value_sec + (idNumbers[8])) % 10 == 0;
-                return valid;
+                return (first + value_sec + idNumbers[8]) % 10 == 0;
             }
             catch (Exception ex)
             {

@@ -238,8 +238,7 @@ namespace DalApi.Document.Details
         internal static List<DocsDetails> Fill(double docNo, string docType, int year)
         {
             Log4NetGlobal.Log.Info(Log4NetGlobal.Log.GetCurrentMethod());
-            List<DocsDetails> list = null;
-            list = FillObject.FromDBList<DocsDetails>(new object[] { docNo, docType, year });
+            List<DocsDetails> list = FillObject.FromDBList<DocsDetails>(new object[] { docNo, docType, year });
 
             list.ForEach((d) =>
              {
@@ -267,7 +266,7 @@ namespace DalApi.Document.Details
             var (amount, price, totalPrice, newItemLine) = DocumentAction.GetSettingByType(docType);
             if (details == null)
             {
-                if (newItemLine == false) return false; else return true;
+                return newItemLine;
             }
             if (details.Transfer) return false;
 

@@ -132,8 +132,6 @@ namespace DalApi.Document.Doc
                 ConvertToReceipt();
 
                 DocumentAction.GetSum(Details, Main.VatPercent.Value, out sumMustVat, out sumExemptVat, out sumVat);
-                hasPrice = false;
-                hasDiscountPercent = false;
                 if (Main.Price != null)
                     hasPrice = true;
                 if (Main.DiscountPercent != null)
@@ -151,8 +149,7 @@ namespace DalApi.Document.Doc
                 {
                     //??? ??????
                     sumVat = ((sumMustVat * (1 - Main.DiscountPercent.GetValueOrDefault() / 100.0)) * Main.VatPercent.GetValueOrDefault() / 100).Round(2);
-                    if (!hasPrice)
-                        Main.Price = Main.Price + sumVat;
+                    Main.Price = Main.Price + sumVat;
                 }
 
                 //??? ??????
@@ -162,10 +159,7 @@ namespace DalApi.Document.Doc
                     Main.Price = Main.Price.GetValueOrDefault().Round(Main.IfRoundSumDoc.GetValueOrDefault() == 0 ? 0 : 2);
 
                 //vat
-                if (hasPrice)
-                    sumVat = ((((Main.Price.GetValueOrDefault() - sumExemptVat) / (1 + Main.VatPercent.GetValueOrDefault() / 100.0)) * Main.VatPercent.GetValueOrDefault() / 100)).Round(2);
-                else
-                    sumVat = ((((Main.Price.GetValueOrDefault() - sumExemptVat) / (1 + Main.VatPercent.GetValueOrDefault() / 100.0)) * Main.VatPercent.GetValueOrDefault() / 100)).Round(2);
+                sumVat = ((((Main.Price.GetValueOrDefault() - sumExemptVat) / (1 + Main.VatPercent.GetValueOrDefault() / 100.0)) * Main.VatPercent.GetValueOrDefault() / 100)).Round(2);
 
 
                 if (Main.Price.GetValueOrDefault() == 0)
